@@ -65,11 +65,15 @@ namespace WpfApplication7
             lastOperationNext = false,
             lastOperationPrevious = false;
 
+        // Where each flagged page starts, so that only the batch loaded from there fills it.
+        int currentStart, previousStart, nextStart;
+
         public ViewModel(int loadSize)
         {
             this.loadSize = loadSize;
 
             VQCV.ItemsLoaded += VQCV_ItemsLoaded;
+            Load();
         }
 
         public IEnumerable<Item> CurrentPage
@@ -128,6 +132,21 @@ namespace WpfApplication7
                 {
                     // The view must have the new size before Load reads through it.
                     VQCV.LoadSize = value;
+
+                    // Undoes the offset left by the last move, so CurrentIndex is back at the start of the
+                    // current page before the three pages are re-read with the new size.
+                    if (lastOperationPrevious)
+                    {
+                        lastOperationPrevious = false;
+                        CurrentIndex += loadSize;
+                    }
+
+                    if (lastOperationNext)
+                    {
+                        lastOperationNext = false;
+                        CurrentIndex -= loadSize;
+                    }
+
                     loadSize = value;
 
                     Load();
@@ -137,20 +156,6 @@ namespace WpfApplication7
 
         private void Load()
         {
-            // Undoes the offset left by the last move, so CurrentIndex is back at the start of the
-            // current page before the three pages are re-read with the new size.
-            if (lastOperationPrevious)
-            {
-                lastOperationPrevious = false;
-                CurrentIndex += loadSize;
-            }
-
-            if (lastOperationNext)
-            {
-                lastOperationNext = false;
-                CurrentIndex -= loadSize;
-            }
-
             //Load current page
             var list = Enumerable.Range(0, loadSize).Select(i => VQCV[CurrentIndex + i]).OfType<Item>().ToList();
 
@@ -163,6 +168,7 @@ namespace WpfApplication7
             {
                 //current not available, load and update later in the event handler
                 currentFlag = true;
+                currentStart = CurrentIndex;
             }
 
 
@@ -178,6 +184,7 @@ namespace WpfApplication7
             {
                 //previous not available, load and update later in the event handler
                 previousFlag = true;
+                previousStart = Math.Max(CurrentIndex - loadSize, 0);
             }
 
 
@@ -193,28 +200,33 @@ namespace WpfApplication7
             {
                 //next not available, load and update later in the event handler
                 nextFlag = true;
+                nextStart = CurrentIndex + loadSize;
             }
+
+            // Leaves CurrentIndex where LoadNext leaves it, at the next page's start.
+            CurrentIndex += loadSize;
+            lastOperationNext = true;
         }
 
         /// <summary>
-        /// One batch fills every page still flagged, in the order next, previous, current, so two
-        /// pending pages receive the same items. Each flag is cleared once its page is set.
+        /// A batch fills each page still flagged that starts at its StartIndex. Each flag is cleared
+        /// once its page is set.
         /// </summary>
         private void VQCV_ItemsLoaded(object sender, Telerik.Windows.Data.VirtualQueryableCollectionViewItemsLoadedEventArgs e)
         {
-            if (nextFlag)
+            if (nextFlag && nextStart == e.StartIndex)
             {
                 NextPage = e.Items.OfType<Item>();
                 nextFlag = false;
             }
 
-            if (previousFlag)
+            if (previousFlag && previousStart == e.StartIndex)
             {
                 PreviousPage = e.Items.OfType<Item>();
                 previousFlag = false;
             }
 
-            if (currentFlag)
+            if (currentFlag && currentStart == e.StartIndex)
             {
                 CurrentPage = e.Items.OfType<Item>();
                 currentFlag = false;
@@ -225,17 +237,21 @@ namespace WpfApplication7
 
         public void LoadPrevious()
         {
+            // On the first page there is no page before it, and Previous changes nothing.
+            if (CurrentIndex + (lastOperationPrevious ? loadSize : -loadSize) <= 0)
+                return;
+
             NextPage = CurrentPage;
             CurrentPage = PreviousPage;
-            // After a LoadNext, CurrentIndex points at the next page's start rather than the
+            // After a LoadNext or Load, CurrentIndex points at the next page's start rather than the
             // current one, so moving back steps three pages to reach the new previous page;
             // otherwise it steps one.
             CurrentIndex -= lastOperationNext ? loadSize * 3 : loadSize;
             lastOperationNext = false;
             lastOperationPrevious = true;
 
-            //Load previous page
-            var list = Enumerable.Range(0, loadSize).Select(i => VQCV[CurrentIndex + i]).OfType<Item>().ToList();
+            //Load previous page, clamped at 0 as Load reads it
+            var list = Enumerable.Range(0, loadSize).Select(i => VQCV[Math.Max(CurrentIndex, 0) + i]).OfType<Item>().ToList();
 
             if (list.Count > 0)
             {
@@ -246,6 +262,7 @@ namespace WpfApplication7
             {
                 //previous not available, load and update later in the event handler
                 previousFlag = true;
+                previousStart = Math.Max(CurrentIndex, 0);
             }
         }
 
@@ -259,10 +276,6 @@ namespace WpfApplication7
             lastOperationNext = true;
             lastOperationPrevious = false;
 
-            // Set before the read, so a later ItemsLoaded batch can replace NextPage even when the
-            // read below succeeds.
-            nextFlag = true;
-
             //Load next page
             var list = Enumerable.Range(0, loadSize).Select(i => VQCV[CurrentIndex + i]).OfType<Item>().ToList();
 
@@ -275,6 +288,7 @@ namespace WpfApplication7
             {
                 //next not available, load and update later in the event handler
                 nextFlag = true;
+                nextStart = CurrentIndex;
             }
         }
 
