@@ -133,8 +133,8 @@ namespace WpfApplication7
                     // The view must have the new size before Load reads through it.
                     VQCV.LoadSize = value;
 
-                    // Undoes the offset left by the last move, so CurrentIndex is back at the start of the
-                    // current page before the three pages are re-read with the new size.
+                    // Undoes the offset left by the last move, so CurrentIndex is back at the start
+                    // of the current page before the three pages are re-read with the new size.
                     if (lastOperationPrevious)
                     {
                         lastOperationPrevious = false;
