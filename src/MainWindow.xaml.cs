@@ -268,6 +268,11 @@ namespace WpfApplication7
 
         public void LoadNext()
         {
+            // On the last page the next page would start past the last item, and Next changes
+            // nothing.
+            if (CurrentIndex >= VQCV.VirtualItemCount)
+                return;
+
             PreviousPage = CurrentPage;
             CurrentPage = NextPage;
             // Mirrors LoadPrevious: after a LoadPrevious, CurrentIndex points at the previous

@@ -121,6 +121,21 @@ namespace WpfApplication7.Tests
         }
 
         [Fact]
+        public void Next_OnLastPage_ChangesNothing()
+        {
+            var vm = Start(700, 400);
+            dispatcher.Run();
+            while (vm.CurrentPage.Last().Name != "Item9999")
+                Click(vm.LoadNext);
+
+            Click(vm.LoadNext);
+            AssertPage(9990, 10, vm.CurrentPage);
+
+            Click(vm.LoadPrevious);
+            AssertPage(9975, 15, vm.CurrentPage);
+        }
+
+        [Fact]
         public void Previous_ToAPageStartingBeforeOnePageIn_ReadsThePreviousPageClampedAtZero()
         {
             var vm = Start(700, 400);
